@@ -56,7 +56,7 @@ namespace KRR5Maneger
         private void initButtonImage()
         {
             buttonimage = new buttonImageViewClass();
-            buttonimage.mouseEnable = buttonImageViewClass.MouseEnableFlag.mouse_buttonUP;
+            buttonimage.mouseEnable = buttonImageViewClass.MouseEnableFlag.PowerOnly;
             buttonimage.Location = new Point(0, 0);
             buttonimage.Dock = DockStyle.Fill;
             buttonimage.BackgroundImageLayout = ImageLayout.None;
@@ -127,7 +127,7 @@ namespace KRR5Maneger
         /*ボタンの処理*/
         private void buttonimage_ButtonClick(object sender, buttonImageViewClass.ButtonData buttonNum)
         {
-            if (buttonNum == buttonImageViewClass.ButtonData.BUTTON_DATA0) //パワーボタン
+            if (buttonNum == buttonImageViewClass.ButtonData.PowerButton) //パワーボタン
             {
                 // The power button's selectFlag tells on from off: on starts polling, off stops
                 // polling and then closes the port.
