@@ -16,17 +16,17 @@ namespace KRR5Maneger.Tests
         [Fact]
         public void J1_MainWindowOpensWithMetersAndStatus()
         {
-            using (var form = new global::KRR5Maneger.KRR5Maneger())
+            Manager.Run(() =>
             {
-                form.Show();
-                Application.DoEvents();
-                Assert.Equal("KRR-6FS Manager ver 1.0.0.0", form.Text);
-                var meters = form.Controls.Find("analogGroupBox", true)[0].Controls.OfType<Analogmeter>();
-                Assert.Equal(new[] { "PA1", "PA2", "PA3", "PA4" }, meters.Select(m => m.titleName));
-                var status = (StatusStrip)form.Controls.Find("statusStrip1", true)[0];
-                Assert.Equal("Please select COM port", status.Items["statusLabel"].Text);
-                Assert.Equal("Disconect", form.Controls.Find("comComboBox", true)[0].Text);
-            }
+                using (var manager = new Manager())
+                {
+                    Assert.Equal("KRR-6FS Manager ver 1.0.0.0", manager.Form.Text);
+                    var meters = manager.Find<GroupBox>("analogGroupBox").Controls.OfType<Analogmeter>();
+                    Assert.Equal(new[] { "PA1", "PA2", "PA3", "PA4" }, meters.Select(m => m.titleName).ToArray());
+                    Assert.Equal("Please select COM port", manager.Status);
+                    Assert.Equal("Disconect", manager.Com.Text);
+                }
+            });
         }
 
         [Fact]
@@ -40,14 +40,17 @@ namespace KRR5Maneger.Tests
         [Fact]
         public void ButtonPatternSelectsEveryButtonWhoseBitsAreAllSet()
         {
-            var view = new buttonImageViewClass();
-            view.setButtonData(0x0009);
-            var buttons = (List<oneButtonImageClass>)typeof(buttonImageViewClass)
-                .GetField("buttonImages", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(view);
-            var selected = buttons.Where(b => b.selectFlag).Select(b => (buttonImageViewClass.ButtonData)b.buttonNum).ToArray();
-            Assert.Equal(new[] { buttonImageViewClass.ButtonData.UpButton, buttonImageViewClass.ButtonData.LeftButton,
-                buttonImageViewClass.ButtonData.UpLeftButton }, selected);
-            Assert.Equal(0x0009, view.getButtonData());
+            Manager.Run(() =>
+            {
+                var view = new buttonImageViewClass();
+                view.setButtonData(0x0009);
+                var buttons = (List<oneButtonImageClass>)typeof(buttonImageViewClass)
+                    .GetField("buttonImages", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(view);
+                var selected = buttons.Where(b => b.selectFlag).Select(b => (buttonImageViewClass.ButtonData)b.buttonNum).ToArray();
+                Assert.Equal(new[] { buttonImageViewClass.ButtonData.UpButton, buttonImageViewClass.ButtonData.LeftButton,
+                    buttonImageViewClass.ButtonData.UpLeftButton }, selected);
+                Assert.Equal(0x0009, view.getButtonData());
+            });
         }
     }
 }
