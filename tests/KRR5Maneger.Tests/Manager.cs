@@ -114,11 +114,13 @@ namespace KRR5Maneger.Tests
         }
 
         /// <summary>Puts the pointer at (x, y) of the picture and clicks there.</summary>
-        public void ClickPicture(int x, int y)
+        public void ClickPicture(int x, int y) => Click(Picture, x, y);
+
+        public static void Click(buttonImageViewClass picture, int x, int y)
         {
-            Cursor.Position = Picture.PointToScreen(new System.Drawing.Point(x, y));
-            Raise(Picture, typeof(Control), "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, x, y, 0));
-            Raise(Picture, typeof(Control), "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
+            Cursor.Position = picture.PointToScreen(new System.Drawing.Point(x, y));
+            Raise(picture, typeof(Control), "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, x, y, 0));
+            Raise(picture, typeof(Control), "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
             Pump(50);
         }
 

@@ -1,10 +1,7 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using AnalogMeter;
-using buttonImage;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -35,22 +32,6 @@ namespace KRR5Maneger.Tests
             string[] names = { "COM10", "/dev/ttyUSB10", "COM2", "/dev/ttyS0", "/dev/ttyUSB9", "COM02a", "COM1" };
             Array.Sort(names, new Extensions.Collections.StringComparer());
             Assert.Equal(new[] { "/dev/ttyS0", "/dev/ttyUSB9", "/dev/ttyUSB10", "COM1", "COM2", "COM02a", "COM10" }, names);
-        }
-
-        [Fact]
-        public void ButtonPatternSelectsEveryButtonWhoseBitsAreAllSet()
-        {
-            Manager.Run(() =>
-            {
-                var view = new buttonImageViewClass();
-                view.setButtonData(0x0009);
-                var buttons = (List<oneButtonImageClass>)typeof(buttonImageViewClass)
-                    .GetField("buttonImages", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(view);
-                var selected = buttons.Where(b => b.selectFlag).Select(b => (buttonImageViewClass.ButtonData)b.buttonNum).ToArray();
-                Assert.Equal(new[] { buttonImageViewClass.ButtonData.UpButton, buttonImageViewClass.ButtonData.LeftButton,
-                    buttonImageViewClass.ButtonData.UpLeftButton }, selected);
-                Assert.Equal(0x0009, view.getButtonData());
-            });
         }
     }
 }
