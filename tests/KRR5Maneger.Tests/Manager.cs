@@ -13,7 +13,7 @@ using buttonImage;
 
 namespace KRR5Maneger.Tests
 {
-    /// <summary>The main window, driven the way a user drives it, on a UI thread of its own.</summary>
+    /// <summary>The main window, driven the way a user drives it, on the tests' one UI thread.</summary>
     class Manager : IDisposable
     {
         public const string StandIn = "KRR-6FS receiver (stand-in)";
@@ -37,8 +37,7 @@ namespace KRR5Maneger.Tests
                 }
             };
             dialogCloser.Start();
-            var status = Find<StatusStrip>("statusStrip1").Items["statusLabel"];
-            status.TextChanged += (s, e) => Statuses.Add(status.Text);
+            StatusLabel.TextChanged += (s, e) => Statuses.Add(Status);
             Form.Show();
             Pump(200);
         }
@@ -96,7 +95,8 @@ namespace KRR5Maneger.Tests
         public static void SetState(string line) => File.WriteAllText(State, line + "\n");
 
         public T Find<T>(string name) where T : Control => (T)Form.Controls.Find(name, true)[0];
-        public string Status => Find<StatusStrip>("statusStrip1").Items["statusLabel"].Text;
+        ToolStripItem StatusLabel => Find<StatusStrip>("statusStrip1").Items["statusLabel"];
+        public string Status => StatusLabel.Text;
         public string Rate => Find<Label>("bandrateLabel").Text;
         public ComComboBox.ComComboBox Com => Find<ComComboBox.ComComboBox>("comComboBox");
         public buttonImageViewClass Picture => Find<TableLayoutPanel>("krrTableLayoutPanel").Controls.OfType<buttonImageViewClass>().Single();
