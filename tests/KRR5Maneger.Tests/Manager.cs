@@ -72,6 +72,12 @@ namespace KRR5Maneger.Tests
             if (failure != null) throw new Exception(failure.Message, failure);
         }
 
+        /// <summary>Runs a test body on the UI thread with a main window that is disposed after it.</summary>
+        public static void RunWindow(Action<Manager> body) => Run(() =>
+        {
+            using (var manager = new Manager()) body(manager);
+        });
+
         public static bool WaitFor(Func<bool> done, int ms = 5000)
         {
             var watch = Stopwatch.StartNew();

@@ -13,16 +13,13 @@ namespace KRR5Maneger.Tests
         [Fact]
         public void J1_MainWindowOpensWithMetersAndStatus()
         {
-            Manager.Run(() =>
+            Manager.RunWindow(manager =>
             {
-                using (var manager = new Manager())
-                {
-                    Assert.Equal("KRR-6FS Manager ver 1.0.0.0", manager.Form.Text);
-                    var meters = manager.Find<GroupBox>("analogGroupBox").Controls.OfType<Analogmeter>();
-                    Assert.Equal(new[] { "PA1", "PA2", "PA3", "PA4" }, meters.Select(m => m.titleName).ToArray());
-                    Assert.Equal("Please select COM port", manager.Status);
-                    Assert.Equal("Disconect", manager.Com.Text);
-                }
+                Assert.Equal("KRR-6FS Manager ver 1.0.0.0", manager.Form.Text);
+                var meters = manager.Find<GroupBox>("analogGroupBox").Controls.OfType<Analogmeter>();
+                Assert.Equal(new[] { "PA1", "PA2", "PA3", "PA4" }, meters.Select(m => m.titleName).ToArray());
+                Assert.Equal("Please select COM port", manager.Status);
+                Assert.Equal("Disconect", manager.Com.Text);
             });
         }
 
