@@ -110,10 +110,11 @@ namespace KRR5Maneger.Tests
         public SerialPort Port => (SerialPort)typeof(global::KRR5Maneger.KRR5Maneger)
             .GetField("serialport", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form);
 
-        /// <summary>Opens the drop-down and closes it on the first entry that starts with the text.</summary>
-        public void Choose(string entry)
+        /// <summary>Opens the drop-down, keeps it open for openMs without handling messages, and closes it on the first entry that starts with the text.</summary>
+        public void Choose(string entry, int openMs = 0)
         {
             Raise(Com, typeof(ComboBox), "OnDropDown", EventArgs.Empty);
+            Thread.Sleep(openMs);
             Com.SelectedIndex = Com.Items.Cast<string>().ToList().FindIndex(s => s.StartsWith(entry));
             Raise(Com, typeof(ComboBox), "OnDropDownClosed", EventArgs.Empty);
             Pump(50);

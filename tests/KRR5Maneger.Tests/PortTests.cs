@@ -19,6 +19,12 @@ namespace KRR5Maneger.Tests
                 Assert.Equal("115200bps", manager.Rate);
                 Assert.True(Manager.WaitFor(() => manager.Status.StartsWith("ReceiveData:")), manager.Status);
 
+                // Chosen again while polling runs: the worker stops on the port the drop-down
+                // closed, but stays busy until the window handles its end.
+                manager.Choose(Manager.StandIn, 300);
+                Assert.True(manager.Port.IsOpen);
+                Assert.True(Manager.WaitFor(() => manager.Status.StartsWith("ReceiveData:")), manager.Status);
+
                 manager.Choose("Disconect");
                 Assert.False(manager.Port.IsOpen);
                 Assert.True(Manager.WaitFor(() => manager.Status == "Com Port don't Open"), manager.Status);

@@ -114,7 +114,11 @@ namespace KRR5Maneger
                 return;
             }
 
-            KRRBackGraundWorker_Start();
+            // brReadFunc has already resumed polling that was running before the probe.
+            if (krr.krrBackGraundWorker == null || krr.krrBackGraundWorker.IsBusy == false)
+            {
+                KRRBackGraundWorker_Start();
+            }
         }
 
         /*ポートを閉じる*/
