@@ -71,7 +71,7 @@ namespace ComComboBox
 		private void setDropDownClosedErrer()
 		{
 			this.SelectedIndex = 0;
-			this.comComPort.Close();
+			this.comComPort?.Close();
 		}
 
 		public void comCloseFunc()

@@ -104,8 +104,11 @@ namespace ManagedDevices
 			{
 				return;
 			}
+            if (key == null)
+                return;
 
             List<string> subkeyNames = new List<string>(key.GetSubKeyNames());
+            key.Close();
             if (subkeyNames.Contains("Device Parameters"))
             {
                 object result = Registry.GetValue(Registry.LocalMachine.ToString() +
@@ -119,7 +122,7 @@ namespace ManagedDevices
                     object deviceFriendlyName = Registry.GetValue(Registry.LocalMachine.ToString() +
                        @"\" + startKey, "FriendlyName", null);
 
-                    string comDeviceName = "N/A";
+                    string comDeviceName = string.Format("N/A ({0})", result);
                     if (deviceFriendlyName != null)
                     {
                         comDeviceName = deviceFriendlyName.ToString();
