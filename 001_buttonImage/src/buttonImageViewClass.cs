@@ -408,6 +408,7 @@ namespace buttonImage
                 // The lamp is the full-size LED overlay drawn at the origin, the same way as the
                 // button images.
                 g.DrawImage(lampImage, 0, 0, lampImage.Width, lampImage.Height);
+                lampImage.Dispose();
             }
         }
 
@@ -652,6 +653,7 @@ namespace buttonImage
                 }
             }
             drawLamp(g);
+            gBmp.Dispose();
         }
 
         public delegate void buttonImageClickEventHandler(object sender,ButtonData buttonNum);
